@@ -43,10 +43,10 @@ namespace JalnoVan
         RemotePrinter rp;
 
         System.Timers.Timer timer2;
-        private int rentId;
-        private int chainId;
+        private int rentId { get { return Client.BELROBEX.AppUtil.RentId; } set { Client.BELROBEX.AppUtil.RentId = value; } }
+        private int chainId { get { return Client.BELROBEX.AppUtil.ChainId; } set { Client.BELROBEX.AppUtil.ChainId = value; } }
         private int xpartsId;
-        private int userId;
+        private int userId { get { return Client.BELROBEX.AppUtil.ErpUserId; } set { Client.BELROBEX.AppUtil.ErpUserId = value; } }
         private int _port;
         private string token;
         /// <summary>

@@ -2,10 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using XFrame.Data;
-using XFrame.Net;
 using Newtonsoft.Json;
 using System.Management;
-using Stimulsoft.Report;
 using Zenberex.QPYun.Contract.Data;
 using System.Drawing.Imaging;
 
