@@ -45,7 +45,7 @@ namespace JalnoVan
             }
             catch (Exception ex)
             {
-                Loger.WriteErrorLog("[打印异常]" + ex.Message, ex);
+                Loger.WriteErrorLog(string.Concat("[打印异常]参数:", datas, ",来源:", source, ",", ex.Message), ex);
                 return "0:" + ex.Message;
             }
         }

@@ -105,7 +105,7 @@ namespace Client.BELROBEX.CC301
             // Mono's Windows Forms has no user32; its internal XplatUI posts to a window.
             Type xplat = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.XplatUI");
             Type msg = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.Msg");
-            xplat.GetMethod("PostMessage", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+            xplat.GetMethod("PostMessage", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null)
                 .Invoke(null, new object[] { (IntPtr)handle, Enum.ToObject(msg, (int)msgNotify.BRI_EVENT_MESSAGE), IntPtr.Zero, p });
         }
 
