@@ -17,14 +17,6 @@ public class App : IDisposable
 
     public App()
     {
-        // Mono's System.Web, on its first encoding of non-ASCII text (as FrmMain.Speak does), installs its own
-        // configuration system, which in a test host reads the host's config instead of Tests.dll.config:
-        // let it do so now, then put the client configuration back.
-        var system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-        Assert.NotNull(System.Configuration.ConfigurationManager.AppSettings["BarCodeSoaUrl"]);
-        object client = system.GetValue(null);
-        System.Web.HttpUtility.UrlEncode("您好");
-        system.SetValue(null, client);
         Server.Start();
         Thread ui = new Thread(() => JalnoVan.Program.Main()) { IsBackground = true };
         ui.SetApartmentState(ApartmentState.STA);

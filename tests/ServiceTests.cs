@@ -56,7 +56,7 @@ public class ServiceTests
         }
     }
 
-    public static void Heartbeat(Page page, int rent, int chain, int user, string token)
+    internal static void Heartbeat(Page page, int rent, int chain, int user, string token)
     {
         Func<int, string> encode = i => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(i.ToString()));
         page.Send("{'action':'HEARTBEAT','datas':'x','xid':'5','rid':'" + encode(rent) + "','cid':'" + encode(chain) + "','uid':'" + user + "','tt':'" + token + "'}");

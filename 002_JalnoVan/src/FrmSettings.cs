@@ -20,11 +20,11 @@ namespace JalnoVan
             TableLayoutPanel table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
             table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            foreach (string key in ConfigurationManager.AppSettings.AllKeys)
+            foreach (KeyValueConfigurationElement setting in AppUtil.OpenConfig().AppSettings.Settings)
             {
-                boxes[key] = new TextBox { Dock = DockStyle.Fill, Text = ConfigurationManager.AppSettings[key] };
-                table.Controls.Add(new Label { Text = key, AutoSize = true, Anchor = AnchorStyles.Left });
-                table.Controls.Add(boxes[key]);
+                boxes[setting.Key] = new TextBox { Dock = DockStyle.Fill, Text = setting.Value };
+                table.Controls.Add(new Label { Text = setting.Key, AutoSize = true, Anchor = AnchorStyles.Left });
+                table.Controls.Add(boxes[setting.Key]);
             }
             Button btnSave = new Button { Text = "保存", Dock = DockStyle.Bottom };
             btnSave.Click += (s, e) =>

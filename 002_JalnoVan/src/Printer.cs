@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -71,7 +70,7 @@ namespace JalnoVan
             using (PrintDocument document = new PrintDocument())
             using (Font font = new Font(FontFamily.GenericSansSerif, 10))
             {
-                string printerName = ConfigurationManager.AppSettings["PrinterName"];
+                string printerName = AppUtil.Setting("PrinterName");
                 if (!string.IsNullOrEmpty(printerName))
                 {
                     document.PrinterSettings.PrinterName = printerName;

@@ -21,7 +21,7 @@ public class StandInServer
 
     /// <summary>Print counts by "billType:billId".</summary>
     public readonly Dictionary<string, int> PrintCounts = new Dictionary<string, int>();
-    /// <summary>Each ERP call as "path action".</summary>
+    /// <summary>Each ERP call as "path request".</summary>
     public readonly List<string> Calls = new List<string>();
     public readonly List<string> Spoken = new List<string>();
 
@@ -63,7 +63,7 @@ public class StandInServer
                 return;
             }
             JObject request = JObject.Parse(body);
-            lock (Calls) Calls.Add(e.Request.Url.AbsolutePath + " " + request.Value<string>("Action"));
+            lock (Calls) Calls.Add(e.Request.Url.AbsolutePath + " " + body);
             Reply(e.Response, "application/json", Encoding.UTF8.GetBytes(Answer(request.Value<string>("Action"), (JObject)request["Parameters"]).ToString()));
         };
     }
