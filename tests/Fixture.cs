@@ -52,7 +52,7 @@ public class App : IDisposable
     /// <summary>The newest PDF that cups-pdf wrote after <paramref name="since"/> with this text, or null.</summary>
     public static string PrintedText(DateTime since, string text)
     {
-        string dir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+        string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
         string found = null;
         Until(() => Directory.Exists(dir) && (found = Directory.GetFiles(dir, "*.pdf").Where(f => File.GetLastWriteTime(f) >= since)
             .Select(f => Run("pdftotext", f + " -")).FirstOrDefault(t => t.Contains(text))) != null, 30);
