@@ -72,8 +72,7 @@ public class LibraryTests
     [Fact]
     public void StorePagesRowsInOrderAndAnEmptyTableGivesNull()
     {
-        Directory.CreateDirectory(Client.BELROBEX.CC301.CCHelper.DirectorySound);
-        DBer.CheckFile();
+        Client.BELROBEX.CC301.CCBll.CheckStore();
         DBer.ExecuteNonQuery("drop table if exists Paging; create table Paging(N integer)");
         int count = -1;
         Assert.Null(DBer.ExecuteDatable("Paging", "N", 1, 2, ref count));

@@ -9,12 +9,20 @@ namespace Client.BELROBEX.CC301
     public class CCBll
     {
         /// <summary>
+        /// 确保录音目录与来电记录库存在
+        /// </summary>
+        public static void CheckStore()
+        {
+            System.IO.Directory.CreateDirectory(CCHelper.DirectorySound);
+            DBer.CheckFile();
+        }
+
+        /// <summary>
         /// 保存一次来电（接通或未接）到SoundList
         /// </summary>
         public static void AddCall(string phone, string file, int rentId, int chainId, int xpartsId, int userId, bool answered)
         {
-            string dir = CCHelper.DirectorySound;
-            DBer.CheckFile();
+            CheckStore();
             using (SQLiteConnection conn = new SQLiteConnection("data source = " + DBer.fileName))
             {
                 conn.Open();

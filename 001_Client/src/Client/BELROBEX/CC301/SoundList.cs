@@ -27,7 +27,11 @@ namespace Client.BELROBEX.CC301
             bar.Controls.AddRange(new Control[] { btnPrev, btnNext, lblPage });
             Controls.Add(grid);
             Controls.Add(bar);
-            Load += (s, e) => ShowPage(1);
+            Load += (s, e) =>
+            {
+                CCBll.CheckStore();
+                ShowPage(1);
+            };
         }
 
         private void ShowPage(int page)
@@ -37,8 +41,6 @@ namespace Client.BELROBEX.CC301
             {
                 return;
             }
-            string dir = CCHelper.DirectorySound;
-            DBer.CheckFile();
             pageIndex = page;
             grid.DataSource = DBer.ExecuteDatable("SoundList", "CDATE desc", pageIndex, PageSize, ref count);
             lblPage.Text = string.Format("第{0}/{1}页，共{2}条", pageIndex, Math.Max(1, (count + PageSize - 1) / PageSize), count);
