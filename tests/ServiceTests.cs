@@ -154,8 +154,10 @@ public class ServiceTests
             using (Page page = new Page())
             {
                 Heartbeat(page, 1, 2, 3, "tok-3");
-                page.Send("{'action':'STARTCC301','datas':'x'}");
-                Assert.Equal("success", page.Ask("{'action':'hello','datas':'x'}"));
+                // The menu's 关闭/启动电话盒子 twice: STARTCC301 closes on a thread it waits 5 ms for, which can land after its open.
+                Form main = Application.OpenForms.OfType<JalnoVan.FrmMain>().Single();
+                MenuItem phone = main.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Single(m => m.Text.EndsWith("电话盒子"));
+                main.Invoke(new Action(() => { phone.PerformClick(); phone.PerformClick(); }));
                 Assert.Equal("{'action':'phone','phone':'13800138000'}", page.Receive());
                 Assert.Equal("{'action':'phone','phone':'13900139000'}", page.Receive());
             }

@@ -321,11 +321,11 @@ namespace JalnoVan
             {
                 socket.OnOpen = () =>
                 {
-                    _sockets.Add(socket);
+                    lock (_sockets) _sockets.Add(socket);
                     ShowMessage("连接成功！当前连接数：" + _sockets.Count);
                 };
-                socket.OnClose = () => _sockets.Remove(socket);
-                socket.OnError = ex => { _sockets.Remove(socket); ShowMessage("服务异常！" + ex.Message); XFrame.Data.JLogger.Current.Error(ex.Message, ex); };
+                socket.OnClose = () => { lock (_sockets) _sockets.Remove(socket); };
+                socket.OnError = ex => { lock (_sockets) _sockets.Remove(socket); ShowMessage("服务异常！" + ex.Message); XFrame.Data.JLogger.Current.Error(ex.Message, ex); };
                 socket.OnMessage = message => Receiver(socket, message);
             });
             ShowMessage("打印服务已成功启动！");
