@@ -22,15 +22,7 @@ namespace JalnoVan
                 OnReceiveEvent?.Invoke(string.Join("&_&", j.Value<string>("message"), j.Value<string>("speech"), j.Value<string>("domain")));
             };
             _listener.Broken += error => XFrame.Data.JLogger.Current.Error("收款通知连接断开：" + _listener.Url + " " + error);
-            try
-            {
-                _listener.Open();
-                return _listener.Url + "：已连接";
-            }
-            catch (Exception ex)
-            {
-                return _listener.Url + "：连接失败 " + (ex.InnerException ?? ex).Message;
-            }
+            return _listener.Open();
         }
 
         public void StopListen()

@@ -29,7 +29,7 @@ namespace JalnoVan
                 listener.Message += job => Report("远程打印：" + listener.Url + " " + _printer.ClientInfo(job, "remote", 0));
                 listener.Broken += error => Report("远程主机连接断开：" + listener.Url + " " + error);
                 _listeners.Add(listener);
-                sb.Append(Open(listener));
+                sb.Append(listener.Open() + "；");
             }
             return sb.ToString();
         }
@@ -51,20 +51,7 @@ namespace JalnoVan
             foreach (SocketListener listener in _listeners)
             {
                 listener.Close();
-                Report(Open(listener));
-            }
-        }
-
-        private string Open(SocketListener listener)
-        {
-            try
-            {
-                listener.Open();
-                return listener.Url + "：已连接；";
-            }
-            catch (Exception ex)
-            {
-                return listener.Url + "：连接失败 " + (ex.InnerException ?? ex).Message + "；";
+                Report(listener.Open() + "；");
             }
         }
 

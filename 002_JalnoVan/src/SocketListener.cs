@@ -28,14 +28,23 @@ namespace JalnoVan
             get { return _socket == null ? "未连接" : _socket.State.ToString(); }
         }
 
-        public void Open()
+        /// <returns>连接状态："地址：已连接"或"地址：连接失败 原因"</returns>
+        public string Open()
         {
-            _cancel = new CancellationTokenSource();
-            _socket = new ClientWebSocket();
-            _socket.ConnectAsync(new Uri(Url), _cancel.Token).Wait(_cancel.Token);
-            ClientWebSocket socket = _socket;
-            CancellationToken token = _cancel.Token;
-            new Thread(() => Receive(socket, token)) { IsBackground = true }.Start();
+            try
+            {
+                _cancel = new CancellationTokenSource();
+                _socket = new ClientWebSocket();
+                _socket.ConnectAsync(new Uri(Url), _cancel.Token).Wait(_cancel.Token);
+                ClientWebSocket socket = _socket;
+                CancellationToken token = _cancel.Token;
+                new Thread(() => Receive(socket, token)) { IsBackground = true }.Start();
+                return Url + "：已连接";
+            }
+            catch (Exception ex)
+            {
+                return Url + "：连接失败 " + (ex.InnerException ?? ex).Message;
+            }
         }
 
         public void Close()
