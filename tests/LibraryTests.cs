@@ -97,6 +97,9 @@ public class LibraryTests
 
         Assert.True(FileHelper.CopyFilesToNew(root, root + "-copy"));
         Assert.Equal("123", File.ReadAllText(Path.Combine(root + "-copy", "a", "b", "old.txt")));
+        Directory.CreateDirectory(Path.Combine(root + "-bad", "a"));
+        File.WriteAllText(Path.Combine(root + "-bad", "a", "b"), "a file where the tree has a folder");
+        Assert.False(FileHelper.CopyFilesToNew(root, root + "-bad"));
 
         FileHelper.ClearCacheFiles(root, 2);
         Assert.True(File.Exists(Path.Combine(root, "new.txt")));

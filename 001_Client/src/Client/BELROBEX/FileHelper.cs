@@ -174,7 +174,10 @@ namespace Client.BELROBEX
                     for (int j = 0; j < directionName.Length; j++)
                     {
                         Directory.GetDirectories(sourcePath + @"\" + Path.GetFileName(directionName[j]));
-                        CopyFilesToNew(sourcePath + @"\" + Path.GetFileName(directionName[j]), savePath + @"\" + Path.GetFileName(directionName[j]));
+                        if (!CopyFilesToNew(sourcePath + @"\" + Path.GetFileName(directionName[j]), savePath + @"\" + Path.GetFileName(directionName[j])))
+                        {
+                            return false;
+                        }
                     }
                 }
                 // True only if the whole tree copied; any failure stops at that point and returns
