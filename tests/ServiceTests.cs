@@ -35,6 +35,7 @@ public class ServiceTests
         string ip = Client.BELROBEX.Cmd.MacHelper.GetFirstIPAddress();
         Assert.Matches("^([0-9A-F]{2}-){5}[0-9A-F]{2}$", mac);
         Assert.NotEqual("127.0.0.1", ip);
+        Assert.ThrowsAny<Exception>(() => new System.Net.WebSockets.ClientWebSocket().ConnectAsync(new Uri("ws://" + ip + ":16660"), System.Threading.CancellationToken.None).Wait());
         using (Page page = new Page())
         {
             Assert.Equal(mac, page.Ask("{'action':'MAC','datas':'x'}"));

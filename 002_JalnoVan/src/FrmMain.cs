@@ -358,7 +358,7 @@ namespace JalnoVan
             {
                 _port = 26660;
             }
-            string p = "ws://0.0.0.0:" + _port;
+            string p = "ws://127.0.0.1:" + _port;
             server = new WebSocketServer(p, false);
             server.RestartAfterListenError = true;
             server.ListenerSocket.NoDelay = true;
