@@ -14,19 +14,23 @@ public class App : IDisposable
 {
     public readonly StandInServer Server = new StandInServer(18080);
     public const string Push = "ws://127.0.0.1:18080/push";
+    private readonly Thread ui;
 
     public App()
     {
         Server.Start();
-        Thread ui = new Thread(() => JalnoVan.Program.Main()) { IsBackground = true };
+        ui = new Thread(() => JalnoVan.Program.Main()) { IsBackground = true };
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
         Assert.True(Until(() => new JalnoVan.PortHelper().portInUse(16660, JalnoVan.PortType.TCP)), "JalnoVan did not start");
     }
 
+    /// <summary>Ends as Application.Restart ends the old instance: JalnoVan must let Application.Exit close it.</summary>
     public void Dispose()
     {
         Server.Stop();
+        System.Windows.Forms.Application.OpenForms[0].Invoke(new Action(System.Windows.Forms.Application.Exit));
+        Assert.True(ui.Join(10000), "JalnoVan did not exit");
     }
 
     public static bool Until(Func<bool> done, int seconds = 20)

@@ -739,8 +739,11 @@ namespace JalnoVan
 
         void FrmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            this.WindowState = FormWindowState.Minimized;
-            e.Cancel = true;
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                this.WindowState = FormWindowState.Minimized;
+                e.Cancel = true;
+            }
         }
 
         private void PhoneOpt(object sender, EventArgs e)
