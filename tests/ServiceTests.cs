@@ -113,7 +113,7 @@ public class ServiceTests
                 Assert.Equal("success", page.Ask("{'action':'hello','datas':'x'}"));
                 App.PostPush("{'message':'收款100元','speech':'收款一百元','domain':'http://127.0.0.1:18080'}");
                 Assert.True(App.Until(() => NoticeShown("收款100元")));
-                Assert.Contains("收款一百元", app.Server.Spoken);
+                Assert.True(App.Until(() => app.Server.Spoken.Contains("收款一百元")));
             }
             finally
             {
@@ -155,7 +155,7 @@ public class ServiceTests
             using (Page page = new Page())
             {
                 Heartbeat(page, 1, 2, 3, "tok-3");
-                // The menu's 关闭/启动电话盒子 twice: STARTCC301 closes on a thread it waits 5 ms for, which can land after its open.
+                // The menu's 关闭/启动电话盒子 twice: the box closes and opens again, and reads the events.
                 Form main = Application.OpenForms.OfType<JalnoVan.FrmMain>().Single();
                 MenuItem phone = main.Menu.MenuItems[0].MenuItems.Cast<MenuItem>().Single(m => m.Text.EndsWith("电话盒子"));
                 main.Invoke(new Action(() => { phone.PerformClick(); phone.PerformClick(); }));

@@ -344,6 +344,7 @@ namespace JalnoVan
             GC.Collect();
             GC.WaitForPendingFinalizers();
             ServerInit();
+            Start();
 
         }
 
@@ -370,7 +371,7 @@ namespace JalnoVan
         public void ServerClose()
         {
             ShowMessage("关闭监听服务");
-            if (_sockets == null || _sockets.Count == 0)
+            if (_sockets == null)
             {
                 return;
             }
@@ -394,6 +395,7 @@ namespace JalnoVan
             {
                 return;
             }
+            lock (_sockets)
             foreach (var socket in _sockets)
             {
                 socket.Send(data);
@@ -470,12 +472,18 @@ namespace JalnoVan
                                 int areaCode = result.Split(':')[0].ToInt();
                                 if (areaCode == 1)
                                 {
+                                    lock (_sockets)
                                     for (int i = 0; i < _sockets.Count; i++)
                                     {
                                         var item = _sockets[i];
                                         item.Send("{'action':'updateNumber','datas':'" + result + "'}");
                                     }
                                 }
+                            }
+                            catch (Exception ex)
+                            {
+                                ShowMessage(ex.Message);
+                                XFrame.Data.JLogger.Current.Error(ex.Message, ex);
                             }
                             finally
                             {
@@ -510,7 +518,7 @@ namespace JalnoVan
                         });
                         Thread thread = new Thread(threadStart);
                         thread.Start();//启动公共函数执行线程
-                        thread.Join(5);
+                        thread.Join();
                         Client.BELROBEX.CC301.CCHelper.monitorPhoneOpt(true, (int)this.Handle);
 
                         ShowMessage("启动电话监听设备！");
@@ -597,11 +605,11 @@ namespace JalnoVan
                 }
                 lock (frmNotifyForm)
                 {
-                    Speak(result[1], result[2]);
                     frmNotifyForm.ShowMessage = result[0];
                     frmNotifyForm.ShowWin();
                 }
             }));
+            Speak(result[1], result[2]);
         }
 
         /// <summary>

@@ -48,10 +48,11 @@ namespace Client.BELROBEX
                     // accepts it.
                     sSQLCreate = sSQLCreate + " \u00A0) ";
 
-                    SQLiteCommand cmd = conn.CreateCommand();
-
-                    cmd.CommandText = sSQLCreate;
-                    SQLiteDataReader rd = cmd.ExecuteReader();
+                    using (SQLiteCommand cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = sSQLCreate;
+                        cmd.ExecuteNonQuery();
+                    }
                 }
             }
         }
