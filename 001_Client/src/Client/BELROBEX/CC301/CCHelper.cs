@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text;
 using System.Windows.Forms;
 
@@ -10,16 +9,11 @@ namespace Client.BELROBEX.CC301
     public class CCHelper
     {
         /// <summary>
-        /// 录音目录（程序目录下的sound，不存在时创建）
+        /// 录音目录（程序目录下的sound，由CCBll.CheckStore与录音时创建）
         /// </summary>
         public static string DirectorySound
         {
-            get
-            {
-                string path = Application.StartupPath + "\\sound";
-                Directory.CreateDirectory(path);
-                return path;
-            }
+            get { return Application.StartupPath + "\\sound"; }
         }
 
         /// <summary>
