@@ -14,6 +14,11 @@ namespace Client.BELROBEX.CC301
         private int pageIndex = 1;
         private int count;
 
+        private int Pages
+        {
+            get { return Math.Max(1, (count + PageSize - 1) / PageSize); }
+        }
+
         public SoundList()
         {
             Text = "电话录音记录";
@@ -36,14 +41,13 @@ namespace Client.BELROBEX.CC301
 
         private void ShowPage(int page)
         {
-            int pages = Math.Max(1, (count + PageSize - 1) / PageSize);
-            if (page < 1 || (count > 0 && page > pages))
+            if (page < 1 || (count > 0 && page > Pages))
             {
                 return;
             }
             pageIndex = page;
             grid.DataSource = DBer.ExecuteDatable("SoundList", "CDATE desc", pageIndex, PageSize, ref count);
-            lblPage.Text = string.Format("第{0}/{1}页，共{2}条", pageIndex, Math.Max(1, (count + PageSize - 1) / PageSize), count);
+            lblPage.Text = string.Format("第{0}/{1}页，共{2}条", pageIndex, Pages, count);
         }
     }
 }
