@@ -42,7 +42,7 @@ namespace JalnoVan
         Printer _printer;
         RemotePrinter rp;
 
-        System.Timers.Timer timer2;
+        System.Timers.Timer restartTimer;
         private int rentId { get { return Client.BELROBEX.AppUtil.RentId; } set { Client.BELROBEX.AppUtil.RentId = value; } }
         private int chainId { get { return Client.BELROBEX.AppUtil.ChainId; } set { Client.BELROBEX.AppUtil.ChainId = value; } }
         private int xpartsId;
@@ -469,8 +469,8 @@ namespace JalnoVan
                                 string result = _printer.ClientInfo(datas, "", 0);
                                 GC.Collect();
                                 GC.WaitForPendingFinalizers();
-                                int areaCode = result.Split(':')[0].ToInt();
-                                if (areaCode == 1)
+                                int state = result.Split(':')[0].ToInt();
+                                if (state == 1)
                                 {
                                     lock (_sockets)
                                     for (int i = 0; i < _sockets.Count; i++)
@@ -648,10 +648,10 @@ namespace JalnoVan
             Start();
             phoneState = true;
             Client.BELROBEX.CC301.CCHelper.monitorPhoneOpt(true, (int)this.Handle);
-            if (GetOsVersion())
+            if (IsOldWindows())
             {
-                timer2 = new System.Timers.Timer(1000 * 60 * 60 * 6);
-                timer2.Elapsed += new System.Timers.ElapsedEventHandler((s, ent) =>
+                restartTimer = new System.Timers.Timer(1000 * 60 * 60 * 6);
+                restartTimer.Elapsed += new System.Timers.ElapsedEventHandler((s, ent) =>
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -662,7 +662,7 @@ namespace JalnoVan
                         }
                     }));
                 });
-                timer2.Start();
+                restartTimer.Start();
             }
         }
 
@@ -688,7 +688,7 @@ namespace JalnoVan
             }
         }
 
-        private bool GetOsVersion()
+        private bool IsOldWindows()
         {
             Version vs = System.Environment.OSVersion.Version;
 
@@ -781,7 +781,7 @@ namespace JalnoVan
                 }),
 	            new System.Windows.Forms.MenuItem("工具",new System.Windows.Forms.MenuItem[]{  
                     new System.Windows.Forms.MenuItem("条码打印工具",new System.EventHandler(this.OpenPrinterMenuItem_Click)),
-                    new System.Windows.Forms.MenuItem("网络监测", new System.EventHandler(this.PingDomian)),
+                    new System.Windows.Forms.MenuItem("网络监测", new System.EventHandler(this.PingDomain)),
                     new System.Windows.Forms.MenuItem("本地调试", new System.EventHandler(this.PrintTest)),
                     new System.Windows.Forms.MenuItem("本机MAC地址", new System.EventHandler(this.GetLocalMac)),
                     new System.Windows.Forms.MenuItem("测试电话盒子", (s,e)=> {
@@ -891,10 +891,10 @@ namespace JalnoVan
             }
         }
 
-        private void PingDomian(object sender, System.EventArgs e)
+        private void PingDomain(object sender, System.EventArgs e)
         {
-            Client.BELROBEX.Forms.FrmPing frmpk = new Client.BELROBEX.Forms.FrmPing();
-            frmpk.Show();
+            Client.BELROBEX.Forms.FrmPing frm = new Client.BELROBEX.Forms.FrmPing();
+            frm.Show();
         }
 
         private void HelpAboutCommand(object sender, System.EventArgs e)
