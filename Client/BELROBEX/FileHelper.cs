@@ -157,24 +157,24 @@ namespace Client.BELROBEX
             }
             try
             {
-                string[] directionName = Directory.GetDirectories(sourcePath);
-                string[] fileName = Directory.GetFiles(sourcePath);
-                if (fileName.Length > 0)
+                string[] directoryNames = Directory.GetDirectories(sourcePath);
+                string[] fileNames = Directory.GetFiles(sourcePath);
+                if (fileNames.Length > 0)
                 {
-                    for (int i = 0; i < fileName.Length; i++)
+                    for (int i = 0; i < fileNames.Length; i++)
                     {
                         // Existing target files are overwritten, so repeating the copy refreshes
                         // the target.
-                        File.Copy(sourcePath + @"\" + Path.GetFileName(fileName[i]), savePath + @"\" + Path.GetFileName(fileName[i]), true);
+                        File.Copy(sourcePath + @"\" + Path.GetFileName(fileNames[i]), savePath + @"\" + Path.GetFileName(fileNames[i]), true);
                     }
                 }
 
-                if (directionName.Length > 0)
+                if (directoryNames.Length > 0)
                 {
-                    for (int j = 0; j < directionName.Length; j++)
+                    for (int j = 0; j < directoryNames.Length; j++)
                     {
-                        Directory.GetDirectories(sourcePath + @"\" + Path.GetFileName(directionName[j]));
-                        if (!CopyFilesToNew(sourcePath + @"\" + Path.GetFileName(directionName[j]), savePath + @"\" + Path.GetFileName(directionName[j])))
+                        Directory.GetDirectories(sourcePath + @"\" + Path.GetFileName(directoryNames[j]));
+                        if (!CopyFilesToNew(sourcePath + @"\" + Path.GetFileName(directoryNames[j]), savePath + @"\" + Path.GetFileName(directoryNames[j])))
                         {
                             return false;
                         }
