@@ -159,7 +159,6 @@ namespace JalnoVan
 
         protected override void DefWndProc(ref System.Windows.Forms.Message m)
         {
-            bool result = 0 == 0;
             switch (m.Msg)
             {
                 case (int)BriSDKLib.msgNotify.DEV_STATUS_CHANGE:
@@ -186,7 +185,7 @@ namespace JalnoVan
                                 filename = path.Trim() + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss").Trim();
                                 filename = filename.Trim() + ".wav";
                                 ///当打开起始录音后，电话机暂停拨号，并且当关闭录音或用空文件名（即文件名长度为0）调用该函数此过程自动恢复
-                                result = Client.BELROBEX.CC301.CCHelper.startrecfile_Click(lpParam.uChannelID, filename, ref CurrentRecHandle);
+                                Client.BELROBEX.CC301.CCHelper.startrecfile_Click(lpParam.uChannelID, filename, ref CurrentRecHandle);
                                 //给临时变量赋值事件结束后保存值
                                 CurrentFile = filename;
                             }
@@ -250,7 +249,7 @@ namespace JalnoVan
                             strInfo = "通道" + (lpParam.uChannelID + 1).ToString() + "：停止呼入，产生一个未接电话 ";
                             State = false;
 
-                            CCBll.AddCall((CurrentPhone), string.Empty, rentId, chainId, xpartsId, userId, State);
+                            CCBll.AddCall(CurrentPhone, string.Empty, rentId, chainId, xpartsId, userId, State);
 
                             break;
                         case 15:
@@ -450,7 +449,7 @@ namespace JalnoVan
                             try
                             {
                                 string source = j.Value<string>("source").IfNull();
-                                string result = _printer.ClientInfo(datas, source, 1);
+                                _printer.ClientInfo(datas, source, 1);
                                 GC.Collect();
                                 GC.WaitForPendingFinalizers();
                             }
@@ -503,12 +502,12 @@ namespace JalnoVan
                     case "CURRENTMAC":
                         string cr = new Client.BELROBEX.Cmd.MacHelper().GetFirstMacAddress();
                         ShowMessage("CURRENTMAC:" + cr);
-                        socket.Send("{'action':'currentmac','mac':'" + cr.Trim().ToString() + "'}");
+                        socket.Send("{'action':'currentmac','mac':'" + cr.Trim() + "'}");
                         break;
                     case "CURRENTLANIP":
                         string ipr = Client.BELROBEX.Cmd.MacHelper.GetFirstIPAddress();
                         ShowMessage("CURRENTLANIP:" + ipr);
-                        socket.Send("{'action':'currentlanip','lanip':'" + ipr.Trim().ToString() + "'}");
+                        socket.Send("{'action':'currentlanip','lanip':'" + ipr.Trim() + "'}");
                         break;
                     //开启cc301监听
                     case "STARTCC301":
@@ -841,7 +840,7 @@ namespace JalnoVan
                 string data = frm.JsonDatas;
                 JToken j = JToken.Parse(data);
                 string datas = j.Value<string>("datas").IfNull();
-                string result = _printer.ClientInfo(datas, "", 0);
+                _printer.ClientInfo(datas, "", 0);
             }
         }
 
@@ -866,7 +865,7 @@ namespace JalnoVan
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                XFrame.Data.JLogger.Current.Error("[查看来电清单]异常:" + ex.Message.ToString(), "DemoAppImpl.OpenSoundList", ex);
+                XFrame.Data.JLogger.Current.Error("[查看来电清单]异常:" + ex.Message, "DemoAppImpl.OpenSoundList", ex);
             }
 
         }
@@ -886,7 +885,7 @@ namespace JalnoVan
             catch (Exception ex)
             {
 
-                XFrame.Data.JLogger.Current.Error("[启动条码打印]异常:" + ex.Message.ToString(), "openPrinterMenuItem_Click", ex);
+                XFrame.Data.JLogger.Current.Error("[启动条码打印]异常:" + ex.Message, "openPrinterMenuItem_Click", ex);
                 System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }

@@ -64,8 +64,7 @@ namespace Client.BELROBEX
                 {
                     conn.Open();
                     SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                    int rtn = cmd.ExecuteNonQuery();
-                    return rtn;
+                    return cmd.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -84,8 +83,7 @@ namespace Client.BELROBEX
                     SQLiteCommand cmd = new SQLiteCommand();
                     cmd.Connection = conn;
                     cmd.CommandText = sql;
-                    object rtn = cmd.ExecuteScalar();
-                    return rtn;
+                    return cmd.ExecuteScalar();
                 }
             }
             catch (Exception ex)

@@ -137,7 +137,7 @@ namespace Client.BELROBEX
             catch (Exception e)
             {
                 //记录日志删除异常
-                Loger.WriteServerLog(string.Format("[删除文件][路径:{0}]异常:", filePath) + e.Message.ToString(), "FileHelper.DeleteFile", e);
+                Loger.WriteServerLog(string.Format("[删除文件][路径:{0}]异常:", filePath) + e.Message, "FileHelper.DeleteFile", e);
             }
         }
 

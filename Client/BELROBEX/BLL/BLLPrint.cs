@@ -88,8 +88,7 @@ namespace Client.BELROBEX.BLL
                 request.SetParameter(item.Key, item.Value);
             }
             
-            var result = caller.Entrance(request);
-            return result;
+            return caller.Entrance(request);
         }
 
 
@@ -123,8 +122,7 @@ namespace Client.BELROBEX.BLL
             request.SetParameter("isview", isview);
             request.SetParameter("cid", conditionId);
             request.SetParameter("reportid", reportId);
-            var result = caller.Entrance(request);
-            return result;
+            return caller.Entrance(request);
         }
 
 

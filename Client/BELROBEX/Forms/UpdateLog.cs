@@ -40,7 +40,7 @@ namespace Client.BELROBEX.Forms
                         {
                             // Lines are joined with "\n" only, which is the line break a
                             // RichTextBox uses internally.
-                            sb.Append(line.ToString() + "\n");
+                            sb.Append(line + "\n");
                         }
                         richTextBox1.Text = sb.ToString();
                     }
