@@ -185,7 +185,7 @@ namespace JalnoVan
                                 filename = path.Trim() + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss").Trim();
                                 filename = filename.Trim() + ".wav";
                                 ///当打开起始录音后，电话机暂停拨号，并且当关闭录音或用空文件名（即文件名长度为0）调用该函数此过程自动恢复
-                                Client.BELROBEX.CC301.CCHelper.startrecfile_Click(lpParam.uChannelID, filename, ref CurrentRecHandle);
+                                Client.BELROBEX.CC301.CCHelper.StartRecordFile(lpParam.uChannelID, filename, ref CurrentRecHandle);
                                 //给临时变量赋值事件结束后保存值
                                 CurrentFile = filename;
                             }
@@ -199,7 +199,7 @@ namespace JalnoVan
                             strInfo = "通道" + (lpParam.uChannelID + 1).ToString() + "：电话机挂机";
 
                             CCBll.AddCall((string.IsNullOrEmpty((CurrentPhone ?? string.Empty).Trim()) ? "unknown" : CurrentPhone), CurrentFile, rentId, chainId, xpartsId, userId, State);
-                            Client.BELROBEX.CC301.CCHelper.stoprecfile_Click(lpParam.uChannelID, CurrentRecHandle);
+                            Client.BELROBEX.CC301.CCHelper.StopRecordFile(lpParam.uChannelID, CurrentRecHandle);
 
                             break;
                         case 3:
