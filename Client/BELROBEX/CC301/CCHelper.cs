@@ -32,10 +32,9 @@ namespace Client.BELROBEX.CC301
             XFrame.Data.JLogger.Current.Info(open ? "【录音盒子】打开设备" : "【录音盒子】关闭设备");
         }
 
-        public static bool StartRecordFile(int channel, string file, ref int handle)
+        public static void StartRecordFile(int channel, string file, ref int handle)
         {
             handle = BriSDKLib.QNV_RecordFile(channel, file);
-            return handle > 0;
         }
 
         public static void StopRecordFile(int channel, int handle)
